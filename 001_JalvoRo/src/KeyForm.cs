@@ -3,7 +3,7 @@ namespace JalvoRo;
 /// <summary>Modal window to read or set the DeepSeek API key.</summary>
 public sealed class KeyForm : Form
 {
-    readonly TextBox input = new() { Width = 420, UseSystemPasswordChar = true, PlaceholderText = "sk-…" };
+    readonly TextBox input = new() { Width = 420, UseSystemPasswordChar = true };
 
     /// <summary>
     /// Trimmed so stray spaces or a pasted newline never reach the stored key; whitespace only

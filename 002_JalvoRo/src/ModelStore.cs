@@ -92,8 +92,8 @@ public sealed class ModelStore
             {
                 throw new IOException($"файл {file.Name} не скачался: ответ {(int)response.StatusCode}");
             }
-            await using var source = await response.Content.ReadAsStreamAsync();
-            await using var output = new FileStream(part, FileMode.Create, FileAccess.Write, FileShare.None, 1 << 20);
+            using var source = await response.Content.ReadAsStreamAsync();
+            using var output = new FileStream(part, FileMode.Create, FileAccess.Write, FileShare.None, 1 << 20);
             using var hash = IncrementalHash.CreateHash(HashAlgorithmName.SHA256);
             var buffer = new byte[1 << 20];
             long written = 0;
