@@ -84,7 +84,7 @@ public sealed class ModelStore
         // Data goes to a .part file and is renamed only after the size and hash match, so the
         // target never holds a partial or corrupt file that IsReady would accept.
         var part = target + ".part";
-        using (var response = await Http.GetAsync($"{Base}/{file.Name}", HttpCompletionOption.ResponseHeadersRead))
+        using (var response = await Http.GetAsync($"{Environment.GetEnvironmentVariable("JALVORO_MODEL_URL") ?? Base}/{file.Name}", HttpCompletionOption.ResponseHeadersRead))
         {
             // Anything other than 200, including a redirect that was not followed, counts as
             // failure.

@@ -41,13 +41,10 @@ public static class Polisher
             var key = AiKey.Value;
             if (text.Length == 0 || key is null)
             {
-                // With no key, UsedAi is true whenever there is text, and false for empty text.
-                return (text, text.Length > 0);
+                return (text, false);
             }
             var rewritten = await RewriteAsync(text, preset, vocabulary.Terms, key);
-            // UsedAi is true when the rewrite failed and the locally cleaned text is returned
-            // instead.
-            return (rewritten is null ? text : vocabulary.Apply(rewritten), rewritten is null);
+            return (rewritten is null ? text : vocabulary.Apply(rewritten), rewritten is not null);
         }
         var aiKey = AiKey.Value;
         if (!useAI || !Transcript.NeedsAI(text) || aiKey is null)
@@ -163,7 +160,7 @@ public static class Polisher
             // The per-call timeout comes from this token because the shared client has no timeout
             // of its own.
             using var cancel = new CancellationTokenSource(timeout);
-            using var request = new HttpRequestMessage(HttpMethod.Post, "https://api.deepseek.com/chat/completions");
+            using var request = new HttpRequestMessage(HttpMethod.Post, Environment.GetEnvironmentVariable("JALVORO_AI_URL") ?? "https://api.deepseek.com/chat/completions");
             request.Headers.Add("Authorization", "Bearer " + key);
             request.Content = JsonContent.Create(new
             {
