@@ -39,16 +39,15 @@ public static class Ui
 
     public const string Keyboard = "\uE765";
 
-    public static Icon AppIcon { get; } = LoadIcon();
+    public static Icon? AppIcon { get; } = LoadIcon();
 
     // Read from the embedded resource; null when the resource is missing.
-    private static global::System.Drawing.Icon LoadIcon()
+    private static Icon? LoadIcon()
     {
         // The resource name must match exactly, including case.
-        using var stream = global::System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("AppIcon.ico");
+        using var stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("AppIcon.ico");
 
-        return (stream is null)
-            ? null : new(stream);
+        return stream is null ? null : new(stream);
     }
 
     /// <summary>
@@ -106,7 +105,7 @@ public static class Ui
     {
         // A width of 0 leaves the label unbounded, so text only wraps when a width is given.
         // Mnemonics are off so an "&" in the text shows as itself.
-        Label label = new()
+        return new Label
         {
             Text = text,
             Font = font,
@@ -116,8 +115,6 @@ public static class Ui
             Margin = margin ?? new(0, 0, 0, 4),
             UseMnemonic = false
         };
-
-        return label;
     }
 
     public static Button Button(
