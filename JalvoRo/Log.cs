@@ -5,12 +5,12 @@ namespace JalvoRo;
 /// </summary>
 public static class Log
 {
+    static readonly object Gate = new();
+
     /// <summary>
     /// Any exception, including a failed rotation, is swallowed so logging never throws to the
     /// caller.
     /// </summary>
-    static readonly object Gate = new();
-
     public static void Write(string line)
     {
         lock (Gate)
